@@ -86,15 +86,15 @@ namespace SymeRio {
                 // which may be empty.
                 if (string.IsNullOrEmpty(sessionId)) {
                     // check locally saved sessions second
-                    sessionId = SessionIdHelper.GetSessionId();
+                    sessionId = CredentialManagerHelper.GetSessionId();
                 }
                 else {
                     // save session id to local for next startups
-                    SessionIdHelper.SaveSessionId(sessionId);
+                    CredentialManagerHelper.SaveSessionId(sessionId);
                 }
 
                 // create main window
-                MainWindow mainWindow = WindowManager.ShowWindow<MainWindow>();
+                RecorderWindow mainWindow = WindowManager.ShowWindow<RecorderWindow>();
                 mainWindow.InitiateLogin(sessionId);
 
                 // create wndproc to exec tasks

@@ -13,7 +13,7 @@ namespace SymeRio
             // Velopack runs before any WPF object exists, so its install and update hooks are
             // handled before the UI starts.
             VelopackApp.Build()
-                .Run(VeloLog);
+                .SetLogger(VeloLog).Run();
 
             var app = new App();
             app.InitializeComponent();

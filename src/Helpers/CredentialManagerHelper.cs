@@ -1,6 +1,6 @@
 using CredentialManagement;
 using System;
-using static SymeRio.Constants;
+using SymeRio.Constants;
 
 namespace SymeRio.Helpers
 {

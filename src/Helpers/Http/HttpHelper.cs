@@ -51,7 +51,7 @@ namespace SymeRio.Helpers.Http
             ProxyHelper.ConfigureProxy(handler);
 
             // 3) Inject session if available
-            var sid = SessionIdHelper.GetSessionId();
+            var sid = CredentialManagerHelper.GetSessionId();
             // With no stored session the client is still built, and requests go out
             // unauthenticated.
             if (!string.IsNullOrEmpty(sid))

@@ -117,7 +117,7 @@ namespace SymeRio.Helpers.Http
         /// </summary>
         private static NetworkCredential? GetNetworkCredential()
         {
-             var isSuccess = CredentialManagerHelper.ReadCredential(Constants.GENERAL.CREDENTIAL_PROXY, out string username, out string password);
+             var isSuccess = CredentialManager.ReadCredential(Constants.GENERAL.CREDENTIAL_PROXY, out string username, out string password);
             var isUserNameAvailable = isSuccess && !string.IsNullOrEmpty(username);
             var isPasswordAvailable = isSuccess && !string.IsNullOrEmpty(password);
 

@@ -71,7 +71,7 @@ namespace SymeRio.Views.Windows
                 else {
                     InfoLabel.Text = "New version available!";
                     // A found update is handed to the main window, which is shown first.
-                    var win = WindowManager.ShowWindow<MainWindow>();
+                    var win = WindowManager.ShowWindow<RecorderWindow>();
                     win.InitiateAppUpdate(_update);
                 }
             }

@@ -91,7 +91,7 @@ namespace SymeRio.Views.Windows
 			if (!_recordingFinishedSuccessfully)
 			{
 				StopRecording(FinishAction.CANCEL);
-				WindowManager.ShowWindow<MainWindow>(this);
+				WindowManager.ShowWindow<RecorderWindow>(this);
 			}
 
 			OnRecordingStopped?.Invoke(this, new EventArgs());

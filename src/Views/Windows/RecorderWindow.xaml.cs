@@ -1,16 +1,12 @@
 using SymeRio.Constants;
 using SymeRio.Enums;
-using SymeRio.Extensions;
 using SymeRio.Helpers;
 using SymeRio.Managers;
-using SymeRio.Media;
 using SymeRio.Models;
 using SymeRio.Models.Action;
 using SymeRio.Models.Settings;
-using SymeRio.Models.Settings.Updates;
 using SymeRio.ViewModels;
 using SymeRio.Views.Windows.Selection;
-using MessageBox = SymeRio.Helpers.MessageBox;
 
 namespace SymeRio.Views.Windows
 {
@@ -22,7 +18,7 @@ namespace SymeRio.Views.Windows
         /// the check does not start another.
         /// </summary>
         private static bool isUpdateCheckExecuted;
-        private CaptureSelectionResult? _selectedRecordingSource;
+        private RecordingSourceSelection? _selectedRecordingSource;
         private RecorderWindowViewModel _viewModel { get; set; }
         private AppSettings _appSettings = SettingsManager.Settings;
 
@@ -39,14 +35,14 @@ namespace SymeRio.Views.Windows
 
                 
             if (!GENERAL.IS_STAGE)
-                DebugModeMenuItem.Visibility = Visibility.Collapsed;
+                DebugMode.Visibility = Visibility.Collapsed;
 
 
-            AutomaticMute.IsChecked = _appSettings.MuteNotification;
+            MuteNotification.IsChecked = _appSettings.MuteNotification;
             HideDesktopIcons.IsChecked = _appSettings.HideDesktopIcons;
 
 
-            DebugModeMenuItem.IsChecked = _appSettings.DebugMode;
+            DebugMode.IsChecked = _appSettings.DebugMode;
 
             // Set timers checkbox
             string countDown = _appSettings.CountDownDuration.ToString();
@@ -201,7 +197,7 @@ namespace SymeRio.Views.Windows
                 {
                     var selectedScreen = MonitorHelper.GetScreenByDeviceName(tag.DeviceName);
 
-                    OverlayClosed(null, new CaptureSelectionResult() { Type = RecordingType.Display, SelectedScreen = selectedScreen, OwnerScreen = selectedScreen });
+                    OverlayClosed(null, new RecordingSourceSelection() { Type = RecordingType.Display, SelectedScreen = selectedScreen, OwnerScreen = selectedScreen });
                 }
             }
         }
@@ -241,7 +237,7 @@ namespace SymeRio.Views.Windows
 
                 if (handle != IntPtr.Zero)
                 {
-                    OverlayClosed(null, new CaptureSelectionResult() { Type = RecordingType.Window, SelectedWindowHwnd = handle, OwnerScreen = MonitorHelper.GetScreenByWindowHandle(handle) });
+                    OverlayClosed(null, new RecordingSourceSelection() { Type = RecordingType.Window, SelectedWindowHwnd = handle, OwnerScreen = MonitorHelper.GetScreenByWindowHandle(handle) });
                 }
             }
         }
@@ -277,7 +273,7 @@ namespace SymeRio.Views.Windows
         /// context menus. A null result means the user cancelled, so any earlier selection is
         /// cleared.
         /// </summary>
-        private void OverlayClosed(object? sender, CaptureSelectionResult captureSelectionResult)
+        private void OverlayClosed(object? sender, RecordingSourceSelection captureSelectionResult)
         {
             Keyboard.ClearFocus();
             _viewModel.DeactivateAll();

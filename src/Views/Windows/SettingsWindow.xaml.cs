@@ -24,7 +24,7 @@ public partial class SettingsWindow : Window
         var settings = SettingsManager.Settings;
 
         // A missing stored credential leaves the proxy username and password fields empty.
-        if (!CredentialManagerHelper.ReadCredential(Constants.GENERAL.CREDENTIAL_PROXY, out string userName, out string password))
+        if (!CredentialManager.ReadCredential(Constants.GENERAL.CREDENTIAL_PROXY, out string userName, out string password))
         {
             userName = "";
             password = "";
@@ -55,7 +55,7 @@ public partial class SettingsWindow : Window
         // settings persisted.
         SettingsManager.SaveSettings();
 
-        CredentialManagerHelper.WriteCredential(Constants.GENERAL.CREDENTIAL_PROXY, ProxyUsernameTextBox.Text, ProxyPasswordTextBox.Password);
+        CredentialManager.WriteCredential(Constants.GENERAL.CREDENTIAL_PROXY, ProxyUsernameTextBox.Text, ProxyPasswordTextBox.Password);
 
         LoggingManager.SetLogLevel(settings.LogLevel);
 

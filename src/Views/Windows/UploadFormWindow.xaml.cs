@@ -38,7 +38,7 @@ public partial class UploadFormWindow : Window
         {
             // Cancelling deletes the recording directory, discarding the recording.
             _videoRecording?.DeleteRecordingDirectory();
-            WindowManager.ShowWindow<MainWindow>(activateOwnerWhenClosed: false);
+            WindowManager.ShowWindow<RecorderWindow>(activateOwnerWhenClosed: false);
         }
 
         // The workspace choice is remembered whether or not anything was uploaded.

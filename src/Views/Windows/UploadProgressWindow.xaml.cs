@@ -56,7 +56,7 @@ namespace SymeRio.Views.Windows
                 }
                 else
                 {
-                    WindowManager.ShowWindow<MainWindow>();
+                    WindowManager.ShowWindow<RecorderWindow>();
                 }
             };
 

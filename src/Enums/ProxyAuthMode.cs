@@ -1,0 +1,3 @@
+namespace SymeRio.Enums;
+
+public enum ProxyAuthMode { None, Default, Custom }

@@ -1,0 +1,3 @@
+namespace SymeRio.Enums;
+
+public enum RecordingState { Idle, Recording, Paused }

@@ -1,0 +1,3 @@
+namespace SymeRio.Enums;
+
+public enum RecordingType { Display, Window, Area }

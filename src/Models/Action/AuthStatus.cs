@@ -1,0 +1,3 @@
+namespace SymeRio.Models.Action;
+
+public enum AuthStatus { Success, SessionExpired, UnknownError, NetworkError }
