@@ -16,9 +16,9 @@ namespace SymeRio.Helpers.Audio
             List<Microphone> devices = GetMicrophonesFromWMMDeviceEnumerator();
             List<Microphone> microphones = new List<Microphone>();
 
-            for (int i = 0; i < WaveIn.DeviceCount; i++)
+            for (int i = 0; i < WaveInEvent.DeviceCount; i++)
             {
-                WaveInCapabilities deviceInfo = WaveIn.GetCapabilities(i);
+                WaveInCapabilities deviceInfo = WaveInEvent.GetCapabilities(i);
 
                 string micName = deviceInfo.ProductName;
                 string micGuid = deviceInfo.ProductGuid.ToString();
