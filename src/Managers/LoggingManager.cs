@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using Karambolo.Extensions.Logging.File;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -16,13 +17,19 @@ internal class LoggingManager
     /// </summary>
     private static readonly ServiceProvider _serviceProvider = ConfigureLogging();
 
+    /// <summary>
+    /// Read by the filter on every entry. It has no initialiser, so the value ConfigureLogging sets
+    /// while _serviceProvider is built stays.
+    /// </summary>
+    private static LogLevel _allowedLogLevel;
+
     private static ServiceProvider ConfigureLogging()
     {
         // isEnabled is read but the filter below depends only on the level.
         bool isEnabled = SettingsManager.Settings.LoggingEnabled;
         var logLevelName = SettingsManager.Settings.LogLevel;
 
-        LogLevel allowedLogLevel = ConvertLogLevelName(logLevelName);
+        _allowedLogLevel = ConvertLogLevelName(logLevelName);
 
         var serviceCollection = new ServiceCollection();
 
@@ -44,13 +51,12 @@ internal class LoggingManager
                     ];
             });
 
-            // The allowed level is captured here, so later settings changes do not alter the
-            // filter.
+            // The allowed level is read on each call, so SetLogLevel changes it while running.
             builder.AddFilter((string category, LogLevel level) =>
             {
                 // Disabled maps to LogLevel.None, which is above every real level, so nothing is
                 // written.
-                return level >= allowedLogLevel;
+                return level >= _allowedLogLevel;
             });
         });
 
@@ -68,6 +74,7 @@ internal class LoggingManager
 
     public static void SetLogLevel(LogLevelName logLevelName)
     {
+        _allowedLogLevel = ConvertLogLevelName(logLevelName);
     }
     public static bool IsLogFileExists()
     {

@@ -1,12 +1,15 @@
 using SymeRio.Constants;
 using SymeRio.Enums;
 using SymeRio.Helpers;
+using SymeRio.Helpers.Http;
 using SymeRio.Managers;
 using SymeRio.Models;
 using SymeRio.Models.Action;
 using SymeRio.Models.Settings;
+using SymeRio.Services;
 using SymeRio.ViewModels;
 using SymeRio.Views.Windows.Selection;
+using Velopack;
 
 namespace SymeRio.Views.Windows
 {
@@ -93,16 +96,46 @@ namespace SymeRio.Views.Windows
 
                 if (updateInfo != null)
                 {
-                    // The recorder is hidden while the update window is open. That window shows
-                    // the recorder again when it closes.
-                    WindowManager.HideWindow<RecorderWindow>();
-                    WindowManager.ShowWindow<UpdateAvailableWindow>(this)
-                        .PrepareUpdate(updateInfo);
+                    InitiateAppUpdate(updateInfo);
                 }
             }
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// The recorder is hidden while the update window is open. That window shows the recorder
+        /// again when it closes.
+        /// </summary>
+        public void InitiateAppUpdate(UpdateInfo updateInfo)
+        {
+            WindowManager.HideWindow<RecorderWindow>();
+            WindowManager.ShowWindow<UpdateAvailableWindow>(this)
+                .PrepareUpdate(updateInfo);
+        }
+
+        /// <summary>
+        /// The recorder stays shown only for a session the server accepts; otherwise it is hidden
+        /// and the sign-in window opens. An expired session is deleted first, and any other
+        /// failure is shown.
+        /// </summary>
+        public async void InitiateLogin(string? sessionId)
+        {
+            if (!string.IsNullOrEmpty(sessionId))
+            {
+                var authResult = await HttpHelper.Authenticate(sessionId);
+                if (authResult.Status == AuthStatus.Success)
+                    return;
+
+                if (authResult.Status == AuthStatus.SessionExpired)
+                    CredentialManagerHelper.DeleteCredential();
+                else
+                    MessageBox.Show(authResult.ErrorMessage, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+            Hide();
+            WindowManager.ShowWindow<LoginWindow>();
         }
 
 
