@@ -1,5 +1,9 @@
 using System.Runtime.CompilerServices;
 using ApiStandIn;
+using Xunit;
+
+// Tests share the one settings object and log, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SymeRio.Tests;
 
