@@ -45,7 +45,10 @@ public class WindowManager
         return (T)windowInstance;
     }
 
-    public static T ShowWindow<T>(Window opener = null, bool? hideOtherWindows = false) where T : Window
+    /// <summary>
+    /// With activateOwnerWhenClosed, the opener is activated when the shown window closes.
+    /// </summary>
+    public static T ShowWindow<T>(Window opener = null, bool? hideOtherWindows = false, bool activateOwnerWhenClosed = false) where T : Window
     {
         var windowType = typeof(T);
         if (!typeof(Window).IsAssignableFrom(windowType))
@@ -62,6 +65,11 @@ public class WindowManager
         {
             windowInstance.Left = opener.Left;
             windowInstance.Top = opener.Top;
+
+            if (activateOwnerWhenClosed)
+            {
+                windowInstance.Closed += (sender, e) => opener.Activate();
+            }
         }
 
         // Hiding runs before Show, so the requested window stays visible even though it is in the
@@ -202,6 +210,11 @@ public class WindowManager
     {
         e.CanExecute = true;
     }
+}
+
+public interface IRecorderWindow
+{
+    RecorderWindowOptions WindowOptions { get; }
 }
 
 public class RecorderWindowOptions
