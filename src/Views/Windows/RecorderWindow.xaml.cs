@@ -351,6 +351,7 @@ namespace SymeRio.Views.Windows
             {
                 // A cancelled or failed countdown shows the recorder again and clears the
                 // selection, so a stale source is never recorded later.
+                BlackOverlayWindow.HideOverlay();
                 WindowManager.ShowWindow<RecorderWindow>(countDownResult.Sender);
                 _selectedRecordingSource = null;
             }
