@@ -62,10 +62,10 @@ public partial class SelectWindowOverlayWindow : Window, ISelectOverlayWindow
 
         Closing += Window_BeforeClose;
 
-        Loaded += (sender, e) =>
+        SourceInitialized += (sender, e) =>
         {
-            // The handle exists only after Loaded, so until then it is zero and the self-check in
-            // UpdateSelectedWindow cannot exclude the overlay.
+            // The handle exists from SourceInitialized, which Show raises before the preselection
+            // queued above runs, so that first update already moves the overlay onto its window.
             _thisHwnd = this.GetWindowHandle();
         };
     }
