@@ -237,9 +237,7 @@ namespace SymeRio.UnifiedRecorder
                     Rect = bounds.IsEmpty ? new() : new()
                     {
                         Left = (int)bounds.Left,
-                        Top = (int)bounds.Top,
-                        Width = (int)bounds.Width,
-                        Height = (int)bounds.Height
+                        Top = (int)bounds.Top
                     }
                 };
             }

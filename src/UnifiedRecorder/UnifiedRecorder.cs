@@ -43,29 +43,33 @@ namespace SymeRio.UnifiedRecorder
             };
         }
 
+        /// <summary>
+        /// The clock that times every input event starts after the engine and the microphone.
+        /// </summary>
         public void Start()
         {
-            _videoRecording.Start();
+            _videoRecording.CreateRecordingDirectory();
             _recorder.Record(_videoRecording.BaseDir + VideoRecording.FILENAME_VIDEO_MP4);
             StartMicrophone();
+            _videoRecording.Start();
             LowLevelAutomationThread.Subscribe(this);
         }
 
         /// <summary>
         /// Returns once every file is complete, so Save can follow; a cancelled recording's
-        /// folder is deleted instead.
+        /// folder is deleted instead. The clock stops before the engine finishes its file.
         /// </summary>
         public void Stop()
         {
             LowLevelAutomationThread.Unsubscribe();
             foreach (var marker in _typingDetector.Finish())
                 _videoRecording.AddInputEvent(marker, _typingElement);
+            _videoRecording.Stop();
 
             _recorder.Stop();
             _recorderFinished.Wait();
             StopMicrophone();
 
-            _videoRecording.Stop();
             _videoRecording.DiscardTrailingTypingEndEvents();
 
             if (_videoRecording.DeleteFilesWhenStopped)

@@ -1,8 +1,8 @@
 namespace SymeRio.Models.Interactions;
 
 /// <summary>
-/// The UI Automation element under a click or focused at a key: its name, control type and
-/// bounds. Fields stay empty when no element could be read.
+/// The UI Automation element under a click or focused at a key: its name, control type and the
+/// top-left corner of its bounds. Fields stay empty when no element could be read.
 /// </summary>
 public class InputEventGuiElement
 {
@@ -17,7 +17,7 @@ public class InputEventGuiElement
     {
         Name = Name,
         ControlType = ControlType,
-        Rect = new() { Left = Rect.Left, Top = Rect.Top, Width = Rect.Width, Height = Rect.Height }
+        Rect = new() { Left = Rect.Left, Top = Rect.Top }
     };
 }
 
@@ -25,6 +25,4 @@ public class InputEventGuiElementRect
 {
     public int Left { get; set; }
     public int Top { get; set; }
-    public int Width { get; set; }
-    public int Height { get; set; }
 }
