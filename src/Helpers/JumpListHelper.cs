@@ -19,11 +19,14 @@ public static class JumpListHelper
     }
 
     /// <summary>
-    /// Applies an empty list, which clears the tasks from the shell.
+    /// Sets an empty list and applies it, which clears the tasks from the shell. Setting alone
+    /// does not reach the shell, since WPF applies a set list only once it has been modified.
     /// </summary>
     public static void RemoveJumpList()
     {
-        JumpList.SetJumpList(Application.Current, new JumpList());
+        var jumpList = new JumpList();
+        JumpList.SetJumpList(Application.Current, jumpList);
+        jumpList.Apply();
     }
 
     private static JumpTask CreateTask(string title, string arguments) =>
