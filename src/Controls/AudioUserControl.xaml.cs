@@ -82,7 +82,7 @@ namespace SymeRio.Controls
                 // The Tag carries the GUID that selection and check marks compare against.
                 MenuItem menuItem = new()
                 {
-                    Header = device.DisplayName,
+                    Header = deviceName,
                     Tag = device.Guid,
                     IsCheckable = true
                 };

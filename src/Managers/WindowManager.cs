@@ -79,7 +79,7 @@ public class WindowManager
             HideAllWindows();
         }
 
-        // Set but not read in this class.
+        // Read by ShowLastWindow.
         _lastShownWindow = windowInstance;
         windowInstance.Show();
         windowInstance.Activate();
@@ -142,10 +142,10 @@ public class WindowManager
 
         if (_instances.Count > 0)
         {
-            // Dictionary order is not a promise of the most recently shown window; it is whichever
-            // entry enumerates last.
-            _instances.Last().Value.Show();
-            _instances.Last().Value.Activate();
+            // The last shown window, or, once it has closed, whichever cached entry enumerates last.
+            var window = _lastShownWindow != null && _instances.ContainsValue(_lastShownWindow) ? _lastShownWindow : _instances.Last().Value;
+            window.Show();
+            window.Activate();
         }
     }
 

@@ -216,9 +216,12 @@ internal class ContextMenuNew
         {
             if (item is MenuItem topLevelItem)
             {
-                // Any item with children is treated as a submenu and only its children are
-                // toggled, so both the aspect-ratio groups and "Delete saved sizes" keep their own
-                // enabled state, while the delete entries get toggled by size.
+                // Saved sizes stay deletable whatever the monitor.
+                if (topLevelItem == deleteMenuItem)
+                    continue;
+
+                // Any other item with children is treated as a submenu and only its children are
+                // toggled, so the aspect-ratio groups keep their own enabled state.
                 if (topLevelItem.HasItems)
                 {
                     // For each submenu item

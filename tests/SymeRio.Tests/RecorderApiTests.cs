@@ -38,7 +38,7 @@ public class RecorderApiTests
         var sessionId = CredentialManagerHelper.GetSessionId()!;
         Assert.Equal(AuthStatus.Success, (await HttpHelper.Authenticate(sessionId)).Status);
 
-        CredentialManagerHelper.SaveSessionId("never-issued");
+        // The given id is checked, not the stored one.
         Assert.Equal(AuthStatus.SessionExpired, (await HttpHelper.Authenticate("never-issued")).Status);
     }
 

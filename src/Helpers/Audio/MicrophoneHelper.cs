@@ -42,12 +42,13 @@ namespace SymeRio.Helpers.Audio
         {
             List<Microphone> dvices = new List<Microphone>();
 
-            var deviceEnumerator = new MMDeviceEnumerator();
+            using var deviceEnumerator = new MMDeviceEnumerator();
             var deviceList = deviceEnumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active);
             foreach (var device in deviceList)
             {
                 // The GUID is left empty because these entries serve only the name lookup.
                 dvices.Add(new Microphone(device.FriendlyName, ""));
+                device.Dispose();
             }
 
             return dvices;

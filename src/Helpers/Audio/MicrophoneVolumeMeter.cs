@@ -1,6 +1,8 @@
+using Microsoft.Extensions.Logging;
 using NAudio.MediaFoundation;
 using NAudio.Wave;
 using System;
+using SymeRio.Managers;
 
 namespace SymeRio.Helpers.Audio
 {
@@ -10,6 +12,8 @@ namespace SymeRio.Helpers.Audio
     /// </summary>
     public class MicrophoneVolumeMeter : IDisposable
     {
+        private static readonly ILogger _logger = LoggingManager.GetLogger<MicrophoneVolumeMeter>();
+
         /// <summary>
         /// This is 16-bit PCM, which is the only sample layout GetMicVUMeterLevel decodes.
         /// </summary>
@@ -47,6 +51,7 @@ namespace SymeRio.Helpers.Audio
             }
             catch (Exception e)
             {
+                _logger.LogError(e, "Microphone level measuring failed to start");
             }
         }
 

@@ -31,8 +31,9 @@ namespace SymeRio.Helpers.Http
         /// <summary>
         /// Creates an HttpClient that injects a session cookie (vs.sid)
         /// by adding it to the CookieContainer before initialization.
+        /// The given session id is used, or the stored one when none is given.
         /// </summary>
-        private static HttpClient CreateHttpClientWithSessionId()
+        private static HttpClient CreateHttpClientWithSessionId(string? sessionId = null)
         {
             // 1) Prepare base URI   
             var baseUri = new Uri(Constants.URL.API_URL);
@@ -51,7 +52,7 @@ namespace SymeRio.Helpers.Http
             ProxyHelper.ConfigureProxy(handler);
 
             // 3) Inject session if available
-            var sid = CredentialManagerHelper.GetSessionId();
+            var sid = sessionId ?? CredentialManagerHelper.GetSessionId();
             // With no stored session the client is still built, and requests go out
             // unauthenticated.
             if (!string.IsNullOrEmpty(sid))
@@ -104,7 +105,7 @@ namespace SymeRio.Helpers.Http
             {
                 _logger.LogDebug("Authentication starts at: {Url}", url);
 
-                using var client = CreateHttpClientWithSessionId();
+                using var client = CreateHttpClientWithSessionId(sessionId);
                 using var response = await client.GetAsync(url);
 
                 var statusCode = (int)response.StatusCode;

@@ -253,9 +253,9 @@ public partial class SelectWindowOverlayWindow : Window, ISelectOverlayWindow
 
     private void OnConfirmButtonClick(object sender, MouseButtonEventArgs e)
     {
-        // int.Parse throws on empty or non-numeric text.
-        var width = int.Parse(CustomWidthTb.Text);
-        var height = int.Parse(CustomHeightTb.Text);
+        // Empty or non-numeric text leaves the window as it is.
+        if (!int.TryParse(CustomWidthTb.Text, out var width) || !int.TryParse(CustomHeightTb.Text, out var height))
+            return;
 
         // Unlike preset resolutions, custom sizes are applied with no padding.
         Win32Helper.SetWindowPos(_focusedWindowhwnd, 
