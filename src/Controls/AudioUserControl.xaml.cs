@@ -93,7 +93,7 @@ namespace SymeRio.Controls
             }
         }
 
-        private void InputDeviceMenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void InputDeviceMenuItem_Click(object sender, RoutedEventArgs e)
         {
             if (sender is MenuItem menuItem)
             {

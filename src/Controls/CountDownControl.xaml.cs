@@ -59,7 +59,7 @@ namespace SymeRio.Controls
 
             arcAnimation.CurrentTimeInvalidated += (s, e) =>
             {
-                UpdateArc((double)arcAnimation.GetCurrentValue(360, 1, (AnimationClock)s));
+                UpdateArc(arcAnimation.GetCurrentValue(360, 1, (AnimationClock)s));
             };
 
             arcAnimation.Completed += (s, e) =>

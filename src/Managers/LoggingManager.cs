@@ -79,8 +79,7 @@ internal class LoggingManager
     public static bool IsLogFileExists()
     {
         // Plain string concatenation, so the temp directory constant must end with a separator.
-        string fileName =Constants.GENERAL.APP_TEMP_DIRECTORY + LOG_FILENAME;
-        return File.Exists(fileName);
+        return File.Exists(Constants.GENERAL.APP_TEMP_DIRECTORY + LOG_FILENAME);
     }
 
     public static void OpenLogFile()

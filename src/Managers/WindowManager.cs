@@ -56,7 +56,7 @@ public class WindowManager
             throw new ArgumentException("The windowType must derive from BaseWindow.", nameof(windowType));
         }
 
-        var windowInstance = (Window)CreateWindow<T>();
+        var windowInstance = CreateWindow<T>();
 
 
 
@@ -83,7 +83,7 @@ public class WindowManager
         _lastShownWindow = windowInstance;
         windowInstance.Show();
         windowInstance.Activate();
-        return (T)windowInstance;
+        return windowInstance;
     }
 
     private static void HandleWindowClose(object sender, EventArgs e)

@@ -121,7 +121,7 @@ contextMenu.Items.Add(customMenuItem);
 return contextMenu;
 }
 
-private void CustomMenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
+private void CustomMenuItem_Click(object sender, RoutedEventArgs e)
 {
 CustomResolutionClicked?.Invoke(this, e);
 }
@@ -133,17 +133,17 @@ private bool GetSavedResolution(ContextMenu contextMenu, MenuItem deleteMenuItem
     BindableList<string> resList = SettingsManager.Settings.Resolutions;
     foreach (var res in resList)
     {
-        var resMenu = new MenuItem() { Header = res.ToString() };
+        var resMenu = new MenuItem() { Header = res };
         resMenu.Click += OnResolutionMouseDown;
         contextMenu.Items.Add(resMenu);
-        var deleteMenu = new MenuItem() { Header = res.ToString() };
+        var deleteMenu = new MenuItem() { Header = res };
         deleteMenu.Click += DeleteMenuItem_Click;
         deleteMenuItem.Items.Add(deleteMenu);
     }
     return resList.Count > 0;
 }
 
-private void DeleteMenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
+private void DeleteMenuItem_Click(object sender, RoutedEventArgs e)
 {
 var resolutionText = ((MenuItem) sender).Header.ToString();
 SettingsManager.Settings.Resolutions.Remove(resolutionText);
@@ -153,14 +153,14 @@ contextMenu.Items.Clear();
 RefreshContextMenu?.Invoke(this, e);
 }
 
-private void SaveCurrentMenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
+private void SaveCurrentMenuItem_Click(object sender, RoutedEventArgs e)
 {
 SettingsManager.Settings.Resolutions.Add(ActualResolution);
 contextMenu.Items.Clear();
 RefreshContextMenu?.Invoke(this, e);
 }
 
-private void OnResolutionMouseDown(object sender, System.Windows.RoutedEventArgs e)
+private void OnResolutionMouseDown(object sender, RoutedEventArgs e)
 {
 var menuItem = sender as MenuItem;
 if (menuItem != null)
@@ -173,7 +173,7 @@ if (menuItem != null)
 }
 }
 
-public void HandleMonitorResolution(System.Windows.Size monitorRECT)
+public void HandleMonitorResolution(Size monitorRECT)
 {
 // Only top-level items are checked here, then the four aspect-ratio submenus one level down;
 // entries under "Delete saved sizes" are never enabled or disabled by size.
@@ -188,7 +188,7 @@ HandleMainItemResolution(menuItem1610, monitorRECT);
 HandleMainItemResolution(menuItemSquare, monitorRECT);
 }
 
-private void HandleMainItemResolution(MenuItem menuItem, System.Windows.Size monitorRECT)
+private void HandleMainItemResolution(MenuItem menuItem, Size monitorRECT)
 {
 foreach (object item in menuItem.Items)
 {
@@ -196,12 +196,11 @@ foreach (object item in menuItem.Items)
 }
 }
 
-private void HandleItemResolution(MenuItem item, System.Windows.Size monitorRECT)
+private void HandleItemResolution(MenuItem item, Size monitorRECT)
 {
 if (item != null && item.GetType() != typeof(Separator))
 {
-    var menuItem = item;
-    var res = Resolution.ParseResolutionFromText(menuItem.Header.ToString());
+    var res = Resolution.ParseResolutionFromText(item.Header.ToString());
     if (res != null)
     {
         // The width and height checks use strict less-than, so a size equal to the monitor, such
@@ -210,14 +209,14 @@ if (item != null && item.GetType() != typeof(Separator))
         {
             if (res.Height < monitorRECT.Height)
             {
-                menuItem.IsEnabled = true;
+                item.IsEnabled = true;
                 return;
             }
-            menuItem.IsEnabled = false;
+            item.IsEnabled = false;
             return;
         }
 
-        menuItem.IsEnabled = false;
+        item.IsEnabled = false;
     }
 }
 }

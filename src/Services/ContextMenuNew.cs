@@ -76,8 +76,7 @@ internal class ContextMenuNew
         // 1) Add the single-resolution items (no extra submenu)
         foreach (var singleRes in topLevelSingleResolutions)
         {
-            var singleResMenuItem = CreateResolutionMenuItem(singleRes);
-            contextMenu.Items.Add(singleResMenuItem);
+            contextMenu.Items.Add(CreateResolutionMenuItem(singleRes));
         }
 
         // 2) Add the submenus for each aspect ratio
@@ -167,8 +166,7 @@ internal class ContextMenuNew
         foreach (var resolutionText in savedResModels)
         {
             // Directly in the context menu
-            var resolutionMenuItem = CreateResolutionMenuItem(resolutionText);
-            contextMenu.Items.Add(resolutionMenuItem);
+            contextMenu.Items.Add(CreateResolutionMenuItem(resolutionText));
 
             // For the "Delete saved sizes" menu
             var deleteMenuItem = new MenuItem { Header = resolutionText };
@@ -209,7 +207,7 @@ internal class ContextMenuNew
         CustomResolutionClicked?.Invoke(this, e);
     }
 
-    public void HandleMonitorResolution(System.Windows.Size monitorSize)
+    public void HandleMonitorResolution(Size monitorSize)
     {
         // Disable items that are bigger than the monitor resolution
         foreach (var item in contextMenu.Items)
@@ -246,7 +244,7 @@ internal class ContextMenuNew
     /// Less-than-or-equal means a size exactly equal to the monitor stays enabled, e.g. 1920 x 1080
     /// on a 1920 x 1080 monitor.
     /// </summary>
-    private void ToggleMenuItemEnabled(MenuItem menuItem, System.Windows.Size monitorSize)
+    private void ToggleMenuItemEnabled(MenuItem menuItem, Size monitorSize)
     {
         var resolution = Resolution.ParseResolutionFromText(menuItem.Header.ToString());
         // Items whose header does not parse, like "Save current" or "Custom", keep whatever

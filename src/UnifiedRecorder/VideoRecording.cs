@@ -24,21 +24,21 @@ namespace SymeRio.UnifiedRecorder
     public class VideoRecording
     {
         private Stopwatch? _stopWatch;
-        private SymeRio.Enums.RecordingState _recordingState;
+        private RecordingState _recordingState;
         private CursorCache _cursorCache;
         private ScreenshotImageCapturer _screenshotImageCapturer;
         private PreviewImageCapturer _previewImageCapturer;
         private int _finalDuration;
         private bool _hasAudio;
 
-        public SymeRio.Enums.RecordingState RecordingState => _recordingState;
-        public SymeRio.Models.Action.RecordingSourceSelection RecordingSource { get; init; }
+        public RecordingState RecordingState => _recordingState;
+        public RecordingSourceSelection RecordingSource { get; init; }
         public string BaseDir { get; init; }
         public bool DeleteFilesWhenStopped { get; set; }
         public double DpiScale { get; init; }
-        public System.Windows.Rect SourceRect { get; init; }
-        public SymeRio.Enums.RecordingType RecordingType => RecordingSource.Type;
-        public SymeRio.Models.Settings.AppSettings AppSettings { get; set; }
+        public Rect SourceRect { get; init; }
+        public RecordingType RecordingType => RecordingSource.Type;
+        public AppSettings AppSettings { get; set; }
         public string MicrophoneGuid { get; init; }
 
         public bool DeveloperEnableCursorOnVideo =>
@@ -54,13 +54,13 @@ namespace SymeRio.UnifiedRecorder
         public const string FILENAME_PREFIX_CURSOR = "cursor_";
         public const string FILENAME_PREFIX_PREVIEW = "preview_";
         public const string FILENAME_PREFIX_SCREENSHOT = "screenshot_";
-        public List<SymeRio.Models.Upload.MediaItem> MediaItems { get; } = [];
+        public List<MediaItem> MediaItems { get; } = [];
 
 
-        private List<SymeRio.Models.Interactions.MouseMoveEvent>
+        private List<MouseMoveEvent>
             _mouseMoveList = [];
 
-        private List<SymeRio.Models.Interactions.InputEvent> _inputEventTrackingList = [];
+        private List<InputEvent> _inputEventTrackingList = [];
 
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace SymeRio.UnifiedRecorder
         /// it. The settings are copied so later changes to the shared settings object do not affect
         /// this recording.
         /// </summary>
-        public VideoRecording(SymeRio.Models.Action.RecordingSourceSelection recordingSource,
-            string microphoneDeviceGuid, SymeRio.Models.Settings.AppSettings appSettings)
+        public VideoRecording(RecordingSourceSelection recordingSource,
+            string microphoneDeviceGuid, AppSettings appSettings)
         {
             RecordingSource = recordingSource;
             MicrophoneGuid = microphoneDeviceGuid;
@@ -104,7 +104,7 @@ namespace SymeRio.UnifiedRecorder
         /// Copies only the source, microphone and settings. Geometry is recomputed, a new folder
         /// name is taken from the current time, and no events are carried over.
         /// </summary>
-        public VideoRecording(SymeRio.UnifiedRecorder.VideoRecording rec) : this(rec.RecordingSource,
+        public VideoRecording(VideoRecording rec) : this(rec.RecordingSource,
             rec.MicrophoneGuid, rec.AppSettings)
         {
         }
@@ -115,22 +115,22 @@ namespace SymeRio.UnifiedRecorder
         /// owner screen, so the screen origin is added: an area at 100,50 on a screen at 1920,0
         /// gives 2020,50.
         /// </summary>
-        private System.Windows.Rect GetRecordedSourceRect(SymeRio.Models.Action.RecordingSourceSelection src)
+        private Rect GetRecordedSourceRect(RecordingSourceSelection src)
         {
             // Get recording source bounds using DPI aware values
             switch (src.Type)
             {
-                case SymeRio.Enums.RecordingType.Display:
+                case RecordingType.Display:
                     var rect = src.SelectedScreen.Bounds;
                     return new(rect.X, rect.Y, rect.Width, rect.Height);
-                case SymeRio.Enums.RecordingType.Window:
-                    var winBounds = SymeRio.Helpers.WindowHelper.GetWindowBoundsDpiIndependent(src.SelectedWindowHwnd);
+                case RecordingType.Window:
+                    var winBounds = WindowHelper.GetWindowBoundsDpiIndependent(src.SelectedWindowHwnd);
                     // An empty rect means the window bounds could not be read, and a recording
                     // cannot be set up without them.
                     if (winBounds.IsEmpty)
                         throw new ArgumentException("Could not determine window bounds for the selected window.");
                     return winBounds;
-                case SymeRio.Enums.RecordingType.Area:
+                case RecordingType.Area:
                     var screenRect = src.OwnerScreen.Bounds;
                     var mouseRect = src.SelectedArea;
                     return new(screenRect.X + mouseRect.X, screenRect.Y + mouseRect.Y, mouseRect.Width, mouseRect.Height);
@@ -143,9 +143,9 @@ namespace SymeRio.UnifiedRecorder
         /// Width and Height are the source size, and the capture size divides it by the DPI scale.
         /// For example, 2880x1800 at scale 1.5 gives 1920x1200.
         /// </summary>
-        private SymeRio.Models.Upload.MetaData.VideoMetadata BuildVideoMetadata() => new()
+        private VideoMetadata BuildVideoMetadata() => new()
         {
-            Recorder = new SymeRio.Models.Upload.MetaData.RecorderMetadata(),
+            Recorder = new RecorderMetadata(),
             RecordingType = EnumHelper.GetEnumDescription(RecordingType),
             Width = (int)SourceRect.Width,
             Height = (int)SourceRect.Height,
@@ -215,14 +215,14 @@ namespace SymeRio.UnifiedRecorder
         /// divides by the DPI scale. For example, screen x 2500 with left 2020 at scale 1.5 gives
         /// 320.
         /// </summary>
-        private SymeRio.UnifiedRecorder.VideoCoord ConvertScreenToVideoCoordinates(int screenX, int screenY)
+        private VideoCoord ConvertScreenToVideoCoordinates(int screenX, int screenY)
         {
             var x = Math.Clamp(screenX - SourceRect.Left, 0, SourceRect.Width) / DpiScale;
             var y = Math.Clamp(screenY - SourceRect.Top, 0, SourceRect.Height) / DpiScale;
             return new((int)x, (int)y);
         }
 
-        internal void AddMouseMoveEvent(SymeRio.Services.RawInput.RawInputEvent rawInputEvent)
+        internal void AddMouseMoveEvent(RawInputEvent rawInputEvent)
         {
             var cursor = _cursorCache.GetCurrentCursor();
             var videoCoord = ConvertScreenToVideoCoordinates(rawInputEvent.CursorScreenX, rawInputEvent.CursorScreenY);
@@ -235,7 +235,7 @@ namespace SymeRio.UnifiedRecorder
             }
 
             // Cursor id 0 is stored when no current cursor is known.
-            var e = new SymeRio.Models.Interactions.MouseMoveEvent()
+            var e = new MouseMoveEvent()
             {
                 X = videoCoord.X,
                 Y = videoCoord.Y,
@@ -245,7 +245,7 @@ namespace SymeRio.UnifiedRecorder
             _mouseMoveList.Add(e);
         }
 
-        internal void AddInputEvent(RawInputEvent rawInputEvent, SymeRio.Models.Interactions.InputEventGuiElement guiElement)
+        internal void AddInputEvent(RawInputEvent rawInputEvent, InputEventGuiElement guiElement)
         {
             // The element is cloned so the coordinate conversion below does not modify the
             // caller's object.
@@ -258,7 +258,7 @@ namespace SymeRio.UnifiedRecorder
             // Avoid sending mouse button coordinates of 0,0 
             var videoCoord = ConvertScreenToVideoCoordinates(rawInputEvent.CursorScreenX, rawInputEvent.CursorScreenY);
 
-            var inputEvent = new SymeRio.Models.Interactions.InputEvent()
+            var inputEvent = new InputEvent()
             {
                 X = videoCoord.X,
                 Y = videoCoord.Y,
@@ -278,13 +278,13 @@ namespace SymeRio.UnifiedRecorder
         /// </summary>
         public void DiscardTrailingTypingEndEvents()
         {
-            var findTypingEventStart = _inputEventTrackingList.FindLastIndex(inputEvent => inputEvent.Event == SymeRio.Services.RawInput.RawEventType.EndTyping);
+            var findTypingEventStart = _inputEventTrackingList.FindLastIndex(inputEvent => inputEvent.Event == RawEventType.EndTyping);
             if (findTypingEventStart <= 0)
                 return;
 
             for (var i = _inputEventTrackingList.Count - 1; i > findTypingEventStart; i--)
             {
-                if (_inputEventTrackingList[i].Event == SymeRio.Services.RawInput.RawEventType.FinishTyping)
+                if (_inputEventTrackingList[i].Event == RawEventType.FinishTyping)
                 {
                     _inputEventTrackingList.RemoveAt(i);
                 }
@@ -333,16 +333,16 @@ namespace SymeRio.UnifiedRecorder
             SaveMouseAndInput();
             _cursorCache.SaveCustomCursors();
             FinalizeMetadata();
-            JsonSerializer.Serialize(MediaItems, SymeRio.UnifiedRecorder.VideoRecording.JSON_FORMAT_OPTION);
+            JsonSerializer.Serialize(MediaItems, JSON_FORMAT_OPTION);
         }
 
         private void SaveMouseAndInput()
         {
             // Save input events (simple array)
             File.WriteAllText(BaseDir + FILENAME_INPUT_EVENTS,
-                JsonSerializer.Serialize(_inputEventTrackingList, SymeRio.UnifiedRecorder.VideoRecording.JSON_FORMAT_OPTION));
+                JsonSerializer.Serialize(_inputEventTrackingList, JSON_FORMAT_OPTION));
 
-            // Save mouse move events (custom format - keep as-is)
+            // Save mouse move events (custom format)
             using var writer = new StreamWriter(BaseDir + FILENAME_MOUSE_PATH);
             // Commas go only between entries, so the file stays a valid JSON array. An empty list
             // writes just the two brackets.
@@ -360,8 +360,7 @@ namespace SymeRio.UnifiedRecorder
         private void FinalizeMetadata()
         {
             // Set duration for video and audio
-            var metadata = GetMetadataForType<SymeRio.Models.Upload.MetaData.VideoMetadata>(FileType.Video);
-            metadata.Duration = _finalDuration;
+            GetMetadataForType<VideoMetadata>(FileType.Video).Duration = _finalDuration;
             if (_hasAudio)
                 GetMetadataForType<AudioMetadata>(FileType.Audio).Duration = _finalDuration;
 
@@ -392,18 +391,18 @@ namespace SymeRio.UnifiedRecorder
         /// Finds the item by its type description. A missing item or null metadata shows a message
         /// box and then throws. The cast throws if the metadata is a different subtype.
         /// </summary>
-        private T GetMetadataForType<T>(SymeRio.Enums.FileType fileType) where T : BaseMetadata
+        private T GetMetadataForType<T>(FileType fileType) where T : BaseMetadata
         {
             var type = EnumHelper.GetEnumDescription(fileType);
             var file = MediaItems.Find(file => file.type == type);
             if (file == null)
             {
-                System.Windows.MessageBox.Show("Could not find metadata for " + type);
+                MessageBox.Show("Could not find metadata for " + type);
                 throw new InvalidOperationException("Could not find metadata for " + type);
             }
             if (file.Metadata == null)
             {
-                System.Windows.MessageBox.Show("Metadata for " + type + " is null");
+                MessageBox.Show("Metadata for " + type + " is null");
                 throw new InvalidOperationException("Metadata for " + type + " is null");
             }
             return (T)file.Metadata;

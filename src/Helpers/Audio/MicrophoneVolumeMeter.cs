@@ -57,8 +57,6 @@ namespace SymeRio.Helpers.Audio
 
         private void OnMicDataAvailable(object sender, WaveInEventArgs args)
         {
-            var buffer = new WaveBuffer(args.Buffer);
-
             var level = GetMicVUMeterLevel(args.Buffer, args.BytesRecorded);
 
             VUMeterLevelChanged?.Invoke(this, level);

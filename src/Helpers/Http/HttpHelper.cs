@@ -68,7 +68,7 @@ namespace SymeRio.Helpers.Http
             }
 
             // 4) Build HttpClient
-            var client = new HttpClient(handler)
+            return new HttpClient(handler)
             {
                 DefaultRequestHeaders =
                 {
@@ -80,8 +80,6 @@ namespace SymeRio.Helpers.Http
                 },
                 Timeout = TimeSpan.FromSeconds(30)
             };
-
-            return client;
         }
 
         /// <summary>
@@ -115,8 +113,8 @@ namespace SymeRio.Helpers.Http
                 // unknown error with the code.
                 return statusCode switch
                 {
-                    (int)System.Net.HttpStatusCode.OK => new AuthResult(AuthStatus.Success, null),
-                    (int)System.Net.HttpStatusCode.Unauthorized => new AuthResult(AuthStatus.SessionExpired, null),
+                    (int)HttpStatusCode.OK => new AuthResult(AuthStatus.Success, null),
+                    (int)HttpStatusCode.Unauthorized => new AuthResult(AuthStatus.SessionExpired, null),
                     _ => new AuthResult(AuthStatus.UnknownError, $"Response code: {statusCode}")
                 };
             }

@@ -23,7 +23,6 @@ internal class CreateScreenRecordingRequest
             DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull
         };
 
-        var json = JsonSerializer.Serialize(this, jsonOptions);
-        return json;
+        return JsonSerializer.Serialize(this, jsonOptions);
     }
 }

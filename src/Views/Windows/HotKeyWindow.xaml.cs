@@ -37,7 +37,7 @@ namespace SymeRio.Views.Windows
 			if (IsVisible)
 				Hide();
 
-			var tooltip = parseTooltip((string)themedButton.TooltipText);
+			var tooltip = parseTooltip(themedButton.TooltipText);
 			CommandName.Text = tooltip.CommandName;
 			FirstModifiler.Text = tooltip.FirstModifier;
 			SecondModifiler.Text = tooltip.SecondModifier;

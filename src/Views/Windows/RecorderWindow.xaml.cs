@@ -185,10 +185,9 @@ namespace SymeRio.Views.Windows
 
         private void MarkSelectedTimeMenuItem(MenuItem item)
         {
-            var selectedDuration = item;
-            if (selectedDuration != null)
+            if (item != null)
             {
-                var selectorItems = (selectedDuration.Parent as MenuItem).Items;
+                var selectorItems = (item.Parent as MenuItem).Items;
                 foreach (var i in selectorItems)
                 {
                     var mi = i as MenuItem;
@@ -198,7 +197,7 @@ namespace SymeRio.Views.Windows
                     }
                 }
 
-                selectedDuration.IsChecked = true;
+                item.IsChecked = true;
             }
         }
         /// <summary>
@@ -385,7 +384,7 @@ namespace SymeRio.Views.Windows
                 PropertyInfo[] properties = _appSettings.GetType().GetProperties();
                 foreach (var item in properties)
                 {
-                    if (item.Name == property.ToString())
+                    if (item.Name == property)
                     {
                         item.SetValue(_appSettings, menuItem.IsChecked);
                     }

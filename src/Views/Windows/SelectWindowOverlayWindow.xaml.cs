@@ -193,9 +193,7 @@ public partial class SelectWindowOverlayWindow : Window, ISelectOverlayWindow
             ResolutionTb.Text = resolutionString;
             _contextMenuService.ActualResolution = resolutionString;
 
-            var icon = selectedWindow.Icon;
-
-            iconImg.Source = icon;
+            iconImg.Source = selectedWindow.Icon;
         });
     }
 

@@ -76,11 +76,9 @@ public partial class SettingsWindow : Window
     /// </summary>
     private object? FindComboBoxItem(ComboBox comboBox, string value)
     {
-        var selected = comboBox.Items
+        return comboBox.Items
             .OfType<ComboBoxItem>()
             .FirstOrDefault(i => i.Tag?.ToString() == value) ?? comboBox.Items[0];
-
-        return selected;
     }
 
     private void CancelButton_Click(object sender, RoutedEventArgs e)
