@@ -59,7 +59,7 @@ public class OverlayWindowManager
     private static IntPtr KeyboardHookCallback(int nCode, IntPtr wParam, IntPtr lParam)
     {
         // Negative codes must only be forwarded, per the hook contract.
-        if (nCode >= 0 && (int)wParam == WINAPI_KEYDOWN_MESSAGE)
+        if (nCode >= 0 && (int)wParam == WM_KEYDOWN)
         {
             // The first field of the keyboard hook data is the virtual key code.
             int vkCode = Marshal.ReadInt32(lParam);

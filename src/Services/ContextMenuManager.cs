@@ -76,38 +76,38 @@ List<MenuItem> menuItemsSquare = [
 foreach (var item in menuItems)
 {
     contextMenu.Items.Add(item);
-    item.Click += OnResolutionMouseDown;
+    item.Click += OnResolutionClicked;
 }
 
 foreach (var item in menuItems4by3)
 {
     menuItem43.Items.Add(item);
-    item.Click += OnResolutionMouseDown;
+    item.Click += OnResolutionClicked;
 }
 
 foreach (var item in menuItems16by9)
 {
     menuItem169.Items.Add(item);
-    item.Click += OnResolutionMouseDown;
+    item.Click += OnResolutionClicked;
 }
 
 foreach (var item in menuItems16by10)
 {
     menuItem1610.Items.Add(item);
-    item.Click += OnResolutionMouseDown;
+    item.Click += OnResolutionClicked;
 }
 
 foreach (var item in menuItemsSquare)
 {
     menuItemSquare.Items.Add(item);
-    item.Click += OnResolutionMouseDown;
+    item.Click += OnResolutionClicked;
 }
 
 contextMenu.Items.Add(new Separator());
 deleteMenuItem = new MenuItem() { Header = "Delete saved sizes"};
 // Saved sizes are added straight after the first separator, before the delete and save items, and
 // their delete entries fill deleteMenuItem as a side effect.
-var hasSavedResolutions = GetSavedResolution(contextMenu, deleteMenuItem);
+var hasSavedResolutions = AddSavedResolutionItems(contextMenu, deleteMenuItem);
 var saveMenuItem = new MenuItem() { Header = "Save current"};
 saveMenuItem.Click += SaveCurrentMenuItem_Click;
 if (hasSavedResolutions)
@@ -126,7 +126,7 @@ private void CustomMenuItem_Click(object sender, RoutedEventArgs e)
 CustomResolutionClicked?.Invoke(this, e);
 }
 
-private bool GetSavedResolution(ContextMenu contextMenu, MenuItem deleteMenuItem)
+private bool AddSavedResolutionItems(ContextMenu contextMenu, MenuItem deleteMenuItem)
 {
     // The list is read once per build, so a size saved between builds shows only after the next
     // refresh.
@@ -134,7 +134,7 @@ private bool GetSavedResolution(ContextMenu contextMenu, MenuItem deleteMenuItem
     foreach (var res in resList)
     {
         var resMenu = new MenuItem() { Header = res };
-        resMenu.Click += OnResolutionMouseDown;
+        resMenu.Click += OnResolutionClicked;
         contextMenu.Items.Add(resMenu);
         var deleteMenu = new MenuItem() { Header = res };
         deleteMenu.Click += DeleteMenuItem_Click;
@@ -160,7 +160,7 @@ contextMenu.Items.Clear();
 RefreshContextMenu?.Invoke(this, e);
 }
 
-private void OnResolutionMouseDown(object sender, RoutedEventArgs e)
+private void OnResolutionClicked(object sender, RoutedEventArgs e)
 {
 var menuItem = sender as MenuItem;
 if (menuItem != null)
@@ -173,30 +173,30 @@ if (menuItem != null)
 }
 }
 
-public void HandleMonitorResolution(Size monitorRECT)
+public void HandleMonitorResolution(Size monitorSize)
 {
 // Only top-level items are checked here, then the four aspect-ratio submenus one level down;
 // entries under "Delete saved sizes" are never enabled or disabled by size.
 foreach (object item in contextMenu.Items)
 {
     // Separators are not MenuItem, so the cast yields null and HandleItemResolution skips them.
-    HandleItemResolution(item as MenuItem, monitorRECT);
+    HandleItemResolution(item as MenuItem, monitorSize);
 }
-HandleMainItemResolution(menuItem43, monitorRECT);
-HandleMainItemResolution(menuItem169, monitorRECT);
-HandleMainItemResolution(menuItem1610, monitorRECT);
-HandleMainItemResolution(menuItemSquare, monitorRECT);
+HandleMainItemResolution(menuItem43, monitorSize);
+HandleMainItemResolution(menuItem169, monitorSize);
+HandleMainItemResolution(menuItem1610, monitorSize);
+HandleMainItemResolution(menuItemSquare, monitorSize);
 }
 
-private void HandleMainItemResolution(MenuItem menuItem, Size monitorRECT)
+private void HandleMainItemResolution(MenuItem menuItem, Size monitorSize)
 {
 foreach (object item in menuItem.Items)
 {
-    HandleItemResolution(item as MenuItem, monitorRECT);
+    HandleItemResolution(item as MenuItem, monitorSize);
 }
 }
 
-private void HandleItemResolution(MenuItem item, Size monitorRECT)
+private void HandleItemResolution(MenuItem item, Size monitorSize)
 {
 if (item != null && item.GetType() != typeof(Separator))
 {
@@ -205,9 +205,9 @@ if (item != null && item.GetType() != typeof(Separator))
     {
         // The width and height checks use strict less-than, so a size equal to the monitor, such
         // as 1920 x 1080 on a 1920 x 1080 monitor, is disabled.
-        if (res.Width < monitorRECT.Width)
+        if (res.Width < monitorSize.Width)
         {
-            if (res.Height < monitorRECT.Height)
+            if (res.Height < monitorSize.Height)
             {
                 item.IsEnabled = true;
                 return;

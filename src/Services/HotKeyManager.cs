@@ -42,7 +42,7 @@ namespace SymeRio.Services
             {
                 isCtrlPressed = true;
             }
-            // Alt Key pressed: LMenuKey or RMenuKey
+            // Alt Key pressed: LMenu or RMenu
             if (e.Key == Key.LeftAlt || e.Key == Key.RightAlt)
             {
                 isAltPressed = true;
@@ -75,7 +75,7 @@ namespace SymeRio.Services
             {
                 isCtrlPressed = false;
             }
-            // Alt Key releted: LMenuKey or RMenuKey
+            // Alt Key released: LMenu or RMenu
             if (e.Key == Key.LeftAlt || e.Key == Key.RightAlt)
             {
                 isAltPressed = false;

@@ -156,7 +156,7 @@ namespace SymeRio.UnifiedRecorder
         private IntPtr KeyboardHookProc(int nCode, IntPtr wParam, IntPtr lParam)
         {
             if (nCode >= 0
-                && ((int)wParam == LowLevelHookApi.WINAPI_KEYDOWN_MESSAGE || (int)wParam == WM_SYSKEYDOWN))
+                && ((int)wParam == LowLevelHookApi.WM_KEYDOWN || (int)wParam == WM_SYSKEYDOWN))
             {
                 // KBDLLHOOKSTRUCT starts with the virtual key and the scan code.
                 var virtualKey = Marshal.ReadInt32(lParam);

@@ -278,11 +278,11 @@ namespace SymeRio.UnifiedRecorder
         /// </summary>
         public void DiscardTrailingTypingEndEvents()
         {
-            var findTypingEventStart = _inputEventTrackingList.FindLastIndex(inputEvent => inputEvent.Event == RawEventType.EndTyping);
-            if (findTypingEventStart <= 0)
+            var lastEndTypingIndex = _inputEventTrackingList.FindLastIndex(inputEvent => inputEvent.Event == RawEventType.EndTyping);
+            if (lastEndTypingIndex <= 0)
                 return;
 
-            for (var i = _inputEventTrackingList.Count - 1; i > findTypingEventStart; i--)
+            for (var i = _inputEventTrackingList.Count - 1; i > lastEndTypingIndex; i--)
             {
                 if (_inputEventTrackingList[i].Event == RawEventType.FinishTyping)
                 {

@@ -13,7 +13,7 @@ namespace SymeRio.Helpers.Audio
     {
         public static List<Microphone> EnumerateAvailableMicrophones()
         {
-            List<Microphone> devices = GetMicrophonesFromWMMDeviceEnumerator();
+            List<Microphone> devices = GetMicrophonesFromMMDeviceEnumerator();
             List<Microphone> microphones = new List<Microphone>();
 
             for (int i = 0; i < WaveInEvent.DeviceCount; i++)
@@ -38,7 +38,7 @@ namespace SymeRio.Helpers.Audio
             return microphones;
         }
 
-        private static List<Microphone> GetMicrophonesFromWMMDeviceEnumerator()
+        private static List<Microphone> GetMicrophonesFromMMDeviceEnumerator()
         {
             List<Microphone> dvices = new List<Microphone>();
 

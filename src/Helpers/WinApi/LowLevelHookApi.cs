@@ -11,7 +11,7 @@ public static class LowLevelHookApi
 {
     public const int WH_KEYBOARD_LL = 13;
     public const int WH_MOUSE_LL = 14;
-    public const int WINAPI_KEYDOWN_MESSAGE = 0x0100;
+    public const int WM_KEYDOWN = 0x0100;
     public const int VK_ESCAPE = 0x1B;
 
     public delegate IntPtr LowLevelHookProc(int nCode, IntPtr wParam, IntPtr lParam);

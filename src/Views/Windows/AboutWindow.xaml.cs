@@ -37,7 +37,7 @@ namespace SymeRio.Views.Windows
             _mode = UiMode.CheckUpdate;
             InfoLabel.Text = "Please wait, checking updates...";
             // Queued on the dispatcher so the window can be shown before the check starts.
-            Dispatcher.BeginInvoke(() => CheckUpdateWindow_Loaded());
+            Dispatcher.BeginInvoke(() => RunUpdateCheck());
         }
 
         private string BuildVersionInfoText() {
@@ -62,7 +62,7 @@ namespace SymeRio.Views.Windows
         /// Async void, so any exception it doesn't catch would reach the dispatcher's unhandled
         /// handler; the catch keeps a failed check to a label change.
         /// </summary>
-        private async void CheckUpdateWindow_Loaded() {
+        private async void RunUpdateCheck() {
             try {
                 _update = await AppUpdateManager.CheckUpdate(true);
                 if (_update == null) {

@@ -28,7 +28,7 @@ namespace SymeRio.Views.Windows
 		public EventHandler OnRecordingStopped;
 
 		private Forms.Timer _durationDisplayTimer { get; set; }
-		private TimeSpan _timeSpan { get; set; }
+		private TimeSpan _elapsedTime { get; set; }
 		private VideoRecording _videoRecording { get; set; }
 		private bool _recordingFinishedSuccessfully = false;
 		private UnifiedRecorder.UnifiedRecorder _unifiedRecorder = null;
@@ -146,7 +146,7 @@ namespace SymeRio.Views.Windows
 			}
 
 			// Start timer
-			_timeSpan = default;
+			_elapsedTime = default;
 			_durationDisplayTimer.Start();
 
 			// Settings are applied here and restored in StopRecording's finally block, so each
@@ -172,9 +172,9 @@ namespace SymeRio.Views.Windows
 		/// </summary>
 		private void DurationDisplayTimerTick(object sender, EventArgs e)
 		{
-			_timeSpan = _timeSpan.Add(new TimeSpan(0, 0, 1));
+			_elapsedTime = _elapsedTime.Add(new TimeSpan(0, 0, 1));
 			// mm wraps at an hour, so 61 minutes shows as 01:00.
-			DurationDisplayTextBlock.Text = _timeSpan.ToString(@"mm\:ss");
+			DurationDisplayTextBlock.Text = _elapsedTime.ToString(@"mm\:ss");
 		}
 
 		private void CancelButton_Click(object sender, RoutedEventArgs e) => Close();

@@ -15,8 +15,8 @@ public partial class CheckUpdateWindow : Window
 
     public void ShowAbout()
     {
-        var sb = $"Version: {AppUpdateManager.GetCurrentAppVersion()}\n";
-        sb += $"\n© SymeRio {2023}-{DateTime.Now.Year}";
+        var versionText = $"Version: {AppUpdateManager.GetCurrentAppVersion()}\n";
+        versionText += $"\n© SymeRio 2023-{DateTime.Now.Year}";
         var env = "";
         if (Constants.GENERAL.IS_STAGE)
         {
@@ -28,7 +28,7 @@ public partial class CheckUpdateWindow : Window
         }
 
         // The stage and dev-mode markers get their own line only when at least one applies.
-        InfoLabel.Text = string.IsNullOrEmpty(env) ? sb : $"{sb}\n{env}";
+        InfoLabel.Text = string.IsNullOrEmpty(env) ? versionText : $"{versionText}\n{env}";
     }
 
     public void CheckUpdates()
@@ -36,10 +36,10 @@ public partial class CheckUpdateWindow : Window
         InfoLabel.Text = "Please wait, checking updates...";
         // Posting the check to the dispatcher lets the call return first, so the "please wait"
         // text can render before the async check starts on the UI thread.
-        Dispatcher.BeginInvoke(() => CheckUpdateWindow_Loaded());
+        Dispatcher.BeginInvoke(() => RunUpdateCheck());
     }
 
-    async void CheckUpdateWindow_Loaded()
+    async void RunUpdateCheck()
     {
         try
         {

@@ -359,9 +359,9 @@ namespace SymeRio.Views.Windows
         private void StartRecording()
         {
             // This relies on _selectedRecordingSource having been set by OverlayClosed first.
-            var recordingSource = VideoRecordingHelper.BuildVideoRecording(_selectedRecordingSource, AudioControl.SelectedMicrophoneGuid, _appSettings);
+            var videoRecording = VideoRecordingHelper.BuildVideoRecording(_selectedRecordingSource, AudioControl.SelectedMicrophoneGuid, _appSettings);
             var captureControlWindow = WindowManager.ShowWindow<CaptureControlWindow>(this);
-            captureControlWindow.StartRecording(recordingSource);
+            captureControlWindow.StartRecording(videoRecording);
         }
 
 
@@ -396,7 +396,7 @@ namespace SymeRio.Views.Windows
         /// <summary>
         /// All key presses inside the audio control are swallowed before the control sees them.
         /// </summary>
-        private void PreviewKeyDown(object sender, KeyEventArgs e)
+        private void AudioControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             e.Handled = true;
         }

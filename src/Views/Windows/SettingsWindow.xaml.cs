@@ -101,8 +101,8 @@ public partial class SettingsWindow : Window
     private void ProxyAuthModeComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         // Compares the item's Name, not its Tag as the other lookups do.
-        var validate = (ProxyAuthModeComboBox.SelectedItem as ComboBoxItem)?.Name == "custom";
-        ProxyUsernameTextBox.IsEnabled = validate;
-        ProxyPasswordTextBox.IsEnabled = validate;
+        var isCustomAuth = (ProxyAuthModeComboBox.SelectedItem as ComboBoxItem)?.Name == "custom";
+        ProxyUsernameTextBox.IsEnabled = isCustomAuth;
+        ProxyPasswordTextBox.IsEnabled = isCustomAuth;
     }
 }

@@ -12,14 +12,14 @@ public partial class UpdateAvailableWindow
     public UpdateAvailableWindow()
     {
         InitializeComponent();
-        Closed += UpdateConfirmationWindow_Closed;
+        Closed += UpdateAvailableWindow_Closed;
     }
 
     /// <summary>
     /// Every way of closing this window, whether dismissing, the ✕ button or after an update,
     /// brings the recorder window back.
     /// </summary>
-    private void UpdateConfirmationWindow_Closed(object? sender, EventArgs e)
+    private void UpdateAvailableWindow_Closed(object? sender, EventArgs e)
     {
        WindowManager.ShowWindow<RecorderWindow>(this);
     }

@@ -32,7 +32,7 @@ public partial class UploadFormWindow : Window
             var uploadProgressWindow = WindowManager.ShowWindow<UploadProgressWindow>(this, activateOwnerWhenClosed: false)!;
             // The task text is read after the window has closed, from the control that still holds
             // it.
-            uploadProgressWindow.UploadRecording(_videoRecording, _vm.SelectedWorkspaceUid, _vm.SelectedType, taskTb.Text);
+            uploadProgressWindow.UploadRecording(_videoRecording, _vm.SelectedWorkspaceUid, _vm.SelectedType, TitleTb.Text);
         }
         else
         {
@@ -85,7 +85,7 @@ public partial class UploadFormWindow : Window
         // UploadButton exists.
         if (UploadButton != null)
         {
-            UploadButton.IsEnabled = !string.IsNullOrEmpty(_vm?.SelectedType) && taskTb.Text.Trim().Length > 0;
+            UploadButton.IsEnabled = !string.IsNullOrEmpty(_vm?.SelectedType) && TitleTb.Text.Trim().Length > 0;
         }
     }
 }

@@ -212,9 +212,9 @@ namespace SymeRio.Views.Windows
             }
 
             long uploadedBytes = 0;
-            foreach (var kv in _fileProgress.Values)
+            foreach (var fileBytes in _fileProgress.Values)
             {
-                uploadedBytes += kv;
+                uploadedBytes += fileBytes;
             }
 
             // The Open recording button is enabled only once bytes have started flowing, which
