@@ -235,14 +235,14 @@ namespace SymeRio.UnifiedRecorder
             }
 
             // Cursor id 0 is stored when no current cursor is known.
-            var e = new MouseMoveEvent()
+            var mouseMoveEvent = new MouseMoveEvent()
             {
                 X = videoCoord.X,
                 Y = videoCoord.Y,
                 Time = rawInputEvent.TimestampMs,
                 Cursor = cursor?.CursorId ?? 0
             };
-            _mouseMoveList.Add(e);
+            _mouseMoveList.Add(mouseMoveEvent);
         }
 
         internal void AddInputEvent(RawInputEvent rawInputEvent, InputEventGuiElement guiElement)

@@ -224,10 +224,10 @@ namespace SymeRio.Views.Windows
             var menuItemSender = (MenuItem)sender;
             if (menuItemSender.Header != null)
             {
-                var tag = menuItemSender.Tag as MonitorInfo;
-                if (tag != null)
+                var monitorInfo = menuItemSender.Tag as MonitorInfo;
+                if (monitorInfo != null)
                 {
-                    var selectedScreen = MonitorHelper.GetScreenByDeviceName(tag.DeviceName);
+                    var selectedScreen = MonitorHelper.GetScreenByDeviceName(monitorInfo.DeviceName);
 
                     OverlayClosed(null, new RecordingSourceSelection() { Type = RecordingType.Display, SelectedScreen = selectedScreen, OwnerScreen = selectedScreen });
                 }
@@ -240,7 +240,7 @@ namespace SymeRio.Views.Windows
         {
             SelectWindowButton.ContextMenu.Items.Clear();
 
-            var windows = WindowEnumerationHelper.GetWindows().ToList();
+            var windows = WindowEnumerationHelper.GetWindows();
 
             foreach (var window in windows)
             {

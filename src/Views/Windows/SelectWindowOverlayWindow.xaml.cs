@@ -140,7 +140,7 @@ public partial class SelectWindowOverlayWindow : Window, ISelectOverlayWindow
         Point cursorPosition = System.Windows.Forms.Cursor.Position;
         // The first rectangle containing the cursor wins, so list order decides among overlapping
         // windows.
-        var selectedWindow = _windowList.FirstOrDefault(M => M.WindowRectDpiIndependent.Contains(cursorPosition.X, cursorPosition.Y));
+        var selectedWindow = _windowList.FirstOrDefault(window => window.WindowRectDpiIndependent.Contains(cursorPosition.X, cursorPosition.Y));
 
         // This override ignores the cursor hit entirely and always takes the first window.
         if (enforceSelection)

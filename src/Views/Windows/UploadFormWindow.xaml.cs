@@ -18,19 +18,19 @@ public partial class UploadFormWindow : Window
         InitializeComponent();
         _vm = (DataContext as UploadFormViewModel)!;
 
-        Closed += UploadWindow_Closed;
+        Closed += UploadFormWindow_Closed;
     }
 
     /// <summary>
     /// Both the upload and the discard paths run from Closed, so closing by any means counts as
     /// cancel unless the upload button set the flag.
     /// </summary>
-    private void UploadWindow_Closed(object? sender, EventArgs e)
+    private void UploadFormWindow_Closed(object? sender, EventArgs e)
     {
         if (_uploadButtonClicked && _videoRecording != null)
         {
             var uploadProgressWindow = WindowManager.ShowWindow<UploadProgressWindow>(this, activateOwnerWhenClosed: false)!;
-            // The task text is read after the window has closed, from the control that still holds
+            // The title text is read after the window has closed, from the control that still holds
             // it.
             uploadProgressWindow.UploadRecording(_videoRecording, _vm.SelectedWorkspaceUid, _vm.SelectedType, TitleTb.Text);
         }

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using SymeRio.Models.Upload;
 using SymeRio.UnifiedRecorder;
 using SymeRio.Managers;
-using Constants = SymeRio.Constants;
 using SymeRio.Helpers.Http;
 using System.Threading.Tasks;
 using System.Threading;
